@@ -1,4 +1,5 @@
 using System;
+using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectSound;
 using DXWindows;
@@ -303,7 +304,7 @@ namespace CubeTris {
 		private bool GridIsEmpty() {
 			bool rt=true;
 			for(int i=1;i<11;i++)
-				for(int j=1;j<18;j++)
+				for(int j=1;j<19;j++)
 					rt&=(grid[i,j]==null);
 			return rt;
 		}
