@@ -114,6 +114,12 @@ namespace CubeTris.Tests {
 				g.Tick();
 				g.Tick();
 				Assert.Equal(2,Game.Get(g.Block,"y"));
+
+				g.Block=new Block1(g.Dev);
+				for(int i=0;i<5;i++) g.Key(Keys.Right);
+				CoolCube first=((CoolCube[,])Game.Get(g.Block,"cubes"))[0,0];
+				g.Key(Keys.Up);
+				Assert.Same(first,((CoolCube[,])Game.Get(g.Block,"cubes"))[1,0]);
 			}
 		}
 

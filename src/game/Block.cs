@@ -90,7 +90,7 @@ namespace CubeTris{
 					{
 						p |= (cubesTemp[tx,ty] != null && grid[X+tx,Y+ty] != null);
 					} else {
-						p = true;
+						p |= cubesTemp[tx,ty] != null;
 					}
 				}
 			}
