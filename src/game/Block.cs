@@ -46,7 +46,7 @@ namespace CubeTris{
 				 R = new Random(System.Environment.TickCount);
 			 }
 			 
-			 int n = (int)Math.Round((double)R.Next(7),0);
+			 int n = R.Next(7);
 			 if (n==0) {
 				 return new Block1(Dev);
 			 }else if (n==1) {

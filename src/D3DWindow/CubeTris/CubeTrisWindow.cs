@@ -368,7 +368,7 @@ namespace CubeTris {
 			RegistryKey HKCU=Registry.CurrentUser;
 			HKCU=HKCU.OpenSubKey("Software",true);
 			HKCU=HKCU.CreateSubKey(regtitle);
-			HKCU.SetValue("sound",((bool)value) ? "on" : "off");
+			HKCU.SetValue("sound",value ? "on" : "off");
 			HKCU.Close();
 		}
 
@@ -376,7 +376,7 @@ namespace CubeTris {
 				if(!SoundOpt) return;
 			try {
 				Random r=new Random(Environment.TickCount);
-				int i=(int)Math.Round((double)r.Next(sound.Length),0);
+				int i=r.Next(sound.Length);
 				sound[i].SetCurrentPosition(0);
 				sound[i].Play(0,BufferPlayFlags.Default);
 			}
