@@ -126,7 +126,7 @@ namespace CubeTris {
 		private void showSettings() {
 			SettingWindow s=new SettingWindow(this);
 			s.setDiff(this.Diff);
-			int oldId=this.Diff;
+			int oldDiff=this.Diff;
 			s.Show();
 			while(s.Created) {
 				try {
@@ -139,7 +139,7 @@ namespace CubeTris {
 				this.Dispose();
 				return;
 			}
-			if(Diff!=oldId) resetGame();
+			if(Diff!=oldDiff) resetGame();
 		}
 
 		private void initGame() {
@@ -318,8 +318,8 @@ namespace CubeTris {
 		}
 
 		private string getInfoText() {
-			int SwitchInterval=9; // Number of phrases
-			string[] s=new string[SwitchInterval];
+			int PhraseCount=9; // Number of phrases
+			string[] s=new string[PhraseCount];
 			s[0]="Welcome to CubeTris!";
 			s[1]="Press Escape to select difficulty";
 			s[2]="Press C to reset Camera";
@@ -329,7 +329,7 @@ namespace CubeTris {
 			s[6]="Made By Jane Doe in C# and Managed DirectX 9";
 			s[7]="http://games.example/cubetris";
 			s[8]="Current Difficulty : "+getDiffString(this.Diff);
-			int i=((Environment.TickCount & int.MaxValue)/3000) % SwitchInterval;
+			int i=((Environment.TickCount & int.MaxValue)/3000) % PhraseCount;
 			return s[i];
 		}
 		#region SOUND
